@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class MatchInfo
+{
+    public string Name;
+    public int Bet;
+}
