@@ -70,7 +70,7 @@ public class BotStrikerController : StrikerController
         List<HoleController> allHoles = mc.bc.GetAllHoles();
         for (int i = 0; i < onBoardCoins.Count; i++)
         {
-            if (mc.matchType == MatchController.MatchType.ORDINARY)
+            if (mc.matchType == MatchController.MatchType.PROFESSIONAL)
             {
                 if (onBoardCoins[i].coinType != player.coinType && onBoardCoins[i].coinType != CoinController.CoinType.QUEEN)
                     continue;

@@ -29,6 +29,14 @@ public class Player
 
     public bool localStriker;
 
+    public static class Side
+    {
+        public const int BOTTOM = 0;
+        public const int RIGHT = 1;
+        public const int TOP = 2;
+        public const int LEFT = 3;
+    }
+
     public Player(string json)
     {
         Init(false);
