@@ -225,6 +225,7 @@ public class OfflineScreenController : CanvasController
             //name them A, B, C and D and make them unranked
             players[i].user.name = alphabets[i];
             players[i].user.level = 0;
+            if (mt == MatchController.MatchType.PROFESSIONAL) players[i].coinType = (CoinController.CoinType)(i % 2);
         }
 
         return players;
