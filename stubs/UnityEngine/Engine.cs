@@ -244,6 +244,8 @@ namespace UnityEngine
 		{
 			Time.frameCount++;
 			Time.time += Time.deltaTime;
+			// What was destroyed between frames is gone before a scene loads, as at a frame's end.
+			DestroyDue();
 			if (pendingScene != null) {
 				string name = pendingScene;
 				pendingScene = null;
@@ -257,9 +259,14 @@ namespace UnityEngine
 				if (mb.live && mb.started) Send(mb, "Update");
 			RunCoroutines(false);
 			RunCoroutines(true);
+			DestroyDue();
+			Input.EndFrame();
+		}
+
+		static void DestroyDue()
+		{
 			foreach (var entry in destroyQueue.ToArray())
 				if (entry.due <= Time.time) { destroyQueue.Remove(entry); DestroyNow(entry.obj); }
-			Input.EndFrame();
 		}
 
 		/// <summary>Sends a message with its arguments to every live behaviour (OnApplicationPause...).</summary>
