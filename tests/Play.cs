@@ -64,6 +64,13 @@ public static class Play
 	public static bool Logged(string text, float seconds = 5f) => Until(() => log.Any(l => l.Contains(text)), seconds);
 	public static T Get<T>(string path) => Host.Resolve(path).GetComponent<T>();
 
+	public static void GuestLogin()
+	{
+		Do("call Canvas/LoginScreen GuestLoginAction");
+		Assert.True(Shows("Canvas/HomeScreen/Account/UserName: Guest"));
+		Assert.True(Until(() => Util.GetConfig().MatchInfos != null, 5));
+	}
+
 	/// <summary>Offline setup on the OfflineScreen, from the login screen, up to the first turn.</summary>
 	public static MatchController Offline(int mode, int type, int players = 0)
 	{
