@@ -16,7 +16,7 @@ public class OnlineTests
 
 	// The game's user and a second user find each other with the first bet, professional; the
 	// game's user queues first, so it plays side 0 and breaks.
-	static SecondUser Matched(bool ready = true)
+	internal static SecondUser Matched(bool ready = true)
 	{
 		ToMatchMaking();
 		Play.Do("call Canvas/MatchMakingScreen/StartButton StartAction");
@@ -141,5 +141,65 @@ public class OnlineTests
 		Play.GuestLogin();
 		Assert.Contains("Canvas/HomeScreen/Account/UserGold: 1,200", Play.Show());
 		Assert.Equal(180f, Util.GetCurrentUser().xp);
+	}
+}
+
+public class OnlineErrorTests
+{
+	[Fact]
+	public void WithoutServerItRetriesThenFailsAndWithoutPongsItDisconnects()
+	{
+		Play.Menu(paced: true);
+		Play.GuestLogin();
+		Play.Do("set server off", "call Canvas/HomeScreen PlayOnlineAction");
+		Play.Wait(1);
+		Play.Do("call Canvas/MatchMakingScreen StartAction");
+		Assert.True(Play.Shows("Canvas/Popup/PopupBox/Title: Connection Failed", 10));
+		Assert.True(Play.Logged("SFS2X: SFS2X Connection failed: is the server running at all?"));
+		Play.Do("tap Canvas/Popup/PopupBox/Buttons/NeutralButton", "set server on");
+		Assert.True(Play.Until(() => !Host.Resolve("Canvas/MatchMakingScreen").activeSelf, 3));
+
+		Play.Do("set pong off");
+		try {
+			Play.Menu(paced: true);
+			Play.GuestLogin();
+			Play.Do("call Canvas/HomeScreen PlayOnlineAction");
+			Play.Wait(1);
+			Play.Do("call Canvas/MatchMakingScreen StartAction");
+			Assert.True(Play.Logged("SFS2X: SFS2X disconnect called = PingPongTimeout", 25));
+		} finally {
+			Play.Do("set pong on");
+		}
+	}
+
+	static SecondUser Started()
+	{
+		SecondUser rival = OnlineTests.Matched();
+		Assert.True(Play.Shows("You will break, good luck!", 15));
+		return rival;
+	}
+
+	[Fact]
+	public void OpponentLeavingNotJoiningOrPausingEndsTheOnlineMatch()
+	{
+		Started().Leave();
+		Assert.True(Play.Shows("Canvas/WinScreen/Config/TopShowOff/Won: You Won!", 10));
+
+		Play.Host.Server.ReadyWait = 10;
+		try {
+			SecondUser idle = OnlineTests.Matched(ready: false);
+			Assert.True(Play.Shows("Canvas/Popup/PopupBox/SubTitle: Opponent(s) did not join the match.", 20));
+			idle.Leave();
+		} finally {
+			Play.Host.Server.ReadyWait = 15;
+		}
+
+		SecondUser rival = Started();
+		Play.Do("pause");
+		Assert.True(Play.Shows("Canvas/Popup/PopupBox/Title: Connection Lost"));
+		Assert.True(Play.Until(() => rival.Got("USER_LEFT"), 3));
+		Play.Do("tap Canvas/Popup/PopupBox/Buttons/NeutralButton");
+		Assert.True(Play.Shows("Canvas/HomeScreen/Title: Home"));
+		rival.Leave();
 	}
 }

@@ -145,7 +145,7 @@ public sealed class Host
 					output.WriteLine("Commands: " + Usage);
 					break;
 			}
-		} catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException || e is KeyNotFoundException) {
+		} catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException || e is KeyNotFoundException || e is System.ComponentModel.Win32Exception) {
 			output.WriteLine(e.Message + " (commands: " + Usage + ")");
 		}
 		return true;
