@@ -57,6 +57,7 @@ namespace Sfs2X.Server
 		{
 			public int id;
 			public List<Client> users;
+			public int size;
 			public HashSet<Client> ready = new HashSet<Client>();
 			public bool started;
 			public Timer wait;
@@ -155,7 +156,7 @@ namespace Sfs2X.Server
 			if (queue.Count < count) return;
 			List<Client> matched = queue.Take(count).ToList();
 			matched.ForEach(Dequeue);
-			Room room = new Room { id = ++lastRoomId, users = matched };
+			Room room = new Room { id = ++lastRoomId, users = matched, size = count };
 			JArray users = new JArray(matched.Select(u => new JObject { ["id"] = u.info["id"], ["name"] = u.info["name"], ["dpUrl"] = u.info["dpUrl"], ["level"] = u.info["level"] }));
 			foreach (Client u in matched) {
 				u.room = room;
@@ -185,7 +186,8 @@ namespace Sfs2X.Server
 			Room room = c.room;
 			if (room == null || room.started) return;
 			room.ready.Add(c);
-			if (room.ready.Count < room.users.Count) return;
+			// All the users matched in the room must be ready; one who left never will be.
+			if (room.ready.Count < room.size) return;
 
 			room.started = true;
 			List<int> colors = new List<int> { 0, 1, 2, 3 }.OrderBy(_ => random.Next()).ToList();

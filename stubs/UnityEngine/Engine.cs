@@ -109,7 +109,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static void Send(Component c, string message, params object[] args)
+		internal static void Send(Component c, string message, params object[] args)
 		{
 			Type type = c.GetType();
 			if (!messages.TryGetValue((type, message), out MethodInfo method)) {

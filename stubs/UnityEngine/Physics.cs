@@ -141,7 +141,6 @@ namespace UnityEngine
 	public sealed class Collision2D
 	{
 		public Collider2D collider { get; internal set; }
-		public GameObject gameObject => collider.gameObject;
 		public Vector2 relativeVelocity { get; internal set; }
 	}
 

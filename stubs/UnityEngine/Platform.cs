@@ -142,7 +142,6 @@ namespace UnityEngine
 
 		public bool isDone => done;
 		public string error { get; private set; }
-		public byte[] bytes => body;
 		public string text => Encoding.UTF8.GetString(body);
 
 		public Texture2D texture

@@ -16,7 +16,6 @@ namespace UnityEngine
 
 	public sealed class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 
 		public static Camera main
@@ -53,7 +52,7 @@ namespace UnityEngine
 		public int height { get; protected set; }
 	}
 
-	public enum TextureFormat { RGB24, RGBA32 }
+	public enum TextureFormat { RGB24 }
 
 	public sealed class Texture2D : Texture
 	{
@@ -79,9 +78,7 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture.name };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture.name };
 	}
 
 	public sealed class AudioClip : Object { }
