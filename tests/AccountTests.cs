@@ -8,7 +8,7 @@ public class AccountTests
 	static void Dismiss()
 	{
 		Play.Do("tap Canvas/Popup/PopupBox/Buttons/NeutralButton");
-		Play.Wait(2.5f);
+		Assert.True(Play.Until(() => GameObject.Find("Popup") == null, 3));
 	}
 
 	[Fact]

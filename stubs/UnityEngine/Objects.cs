@@ -14,6 +14,8 @@ namespace UnityEngine
 {
 	public class Object
 	{
+		static long made;
+		internal readonly long serial = ++made;
 		string objectName;
 		internal bool destroyed;
 
@@ -50,12 +52,14 @@ namespace UnityEngine
 			t.gameObject.keep = true;
 		}
 
+		// Unity leaves the order open; this gives the newest, as the game expects of the popups it spawns.
 		public static Object FindObjectOfType(Type type)
 		{
+			Component found = null;
 			foreach (GameObject go in Engine.ActiveObjects())
 				foreach (Component c in go.components)
-					if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-			return null;
+					if (type.IsInstanceOfType(c) && !c.destroyed && (found is null || c.serial > found.serial)) found = c;
+			return found;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
