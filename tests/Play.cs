@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,7 +33,7 @@ public static class Play
 		FB.StandInAnswer = FB.Answer.Ok;
 		log.Clear();
 		Host.Paced = paced;
-		Engine.LoadScene(Globals.MENU, false);
+		SceneManager.LoadScene(Globals.MENU);
 		Host.Run(1f);
 	}
 

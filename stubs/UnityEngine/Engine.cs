@@ -229,7 +229,7 @@ namespace UnityEngine
 			coroutines.RemoveAll(co => co.done);
 		}
 
-		public static void LoadScene(string name, bool async)
+		internal static void LoadScene(string name, bool async)
 		{
 			if (async) { pendingScene = name; return; }
 			foreach (GameObject root in roots.ToArray())

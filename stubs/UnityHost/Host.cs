@@ -27,8 +27,6 @@ public sealed class Host
 		+ "touch A B | untouch A B | hit A B | pause | resume | show [PATH] | "
 		+ "set network|backend|server|pong on|off | set fb ok|cancelled|error | quit";
 
-	static bool registered;
-
 	readonly TextWriter output;
 	readonly Stopwatch clock = Stopwatch.StartNew();
 	double frameDue;
@@ -42,8 +40,7 @@ public sealed class Host
 	public Host(TextWriter output)
 	{
 		this.output = output;
-		if (!registered) Scenes.Register();
-		registered = true;
+		Scenes.Register();
 	}
 
 	public void StartServers()
@@ -115,7 +112,7 @@ public sealed class Host
 				case "tap":
 					GameObject button = Find(words[1]);
 					EventSystem.current.currentSelectedGameObject = button;
-					button.GetComponent<Button>().onClick.Invoke();
+					Script(button.GetComponent<Button>().onClick.Invoke);
 					break;
 				case "select":
 					EventSystem.current.currentSelectedGameObject = Find(words[1]);
@@ -168,14 +165,22 @@ public sealed class Host
 				ParameterInfo[] ps = m.GetParameters();
 				object[] converted = ps.Length == 1 && ps[0].ParameterType == typeof(string) ? new object[] { args } :
 					ps.Select((p, i) => Convert.ChangeType(values[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
-				try {
-					m.Invoke(c, converted);
-				} catch (TargetInvocationException e) {
-					Debug.Log("Exception: " + e.InnerException);
-				}
+				Script(() => m.Invoke(c, converted));
 				return;
 			}
 		throw new ArgumentException("No method " + method + " on " + go.name + " or its parents");
+	}
+
+	// A script's exception is logged and kept, as the engine does with those thrown in a frame.
+	static void Script(Action action)
+	{
+		try {
+			action();
+		} catch (Exception e) {
+			Exception thrown = e is TargetInvocationException t ? t.InnerException : e;
+			Engine.Errors.Add(thrown);
+			Debug.Log("Exception: " + thrown);
+		}
 	}
 
 	void Set(string what, string value)

@@ -7,6 +7,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public static class Program
 {
@@ -20,7 +21,7 @@ public static class Program
 
 		Host host = new Host(Console.Out);
 		host.StartServers();
-		Engine.LoadScene(Globals.MENU, false);
+		SceneManager.LoadScene(Globals.MENU);
 		host.Run(1f);
 
 		TextReader input = script == null ? Console.In : File.OpenText(script);
