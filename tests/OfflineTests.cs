@@ -103,14 +103,16 @@ public class OfflineTests
 	}
 
 	[Fact]
-	public void ProfessionalGivesOtherColourToNextPlayerAndReturnsCoinOnFoul()
+	public void ProfessionalTakesOwnColourAndCoveredQueenGivesOtherColourAndReturnsCoinOnFoul()
 	{
 		Play.Menu();
 		MatchController mc = Play.Offline(1, 1);
 
-		Play.Shoot(mc, 0, -3.4f, "touch Board/Hole3 Board/Coins/Light0", "touch Board/Hole2 Board/Coins/Dark0");
+		// The queen with its cover in the same shot goes to A, with the cover.
+		Play.Shoot(mc, 0, -3.4f, "touch Board/Hole3 Board/Coins/Light0", "touch Board/Hole2 Board/Coins/Dark0", "touch Board/Hole1 Board/Coins/Queen");
 		Assert.True(Play.Shows("A's turn has started.", 10));
-		Assert.Equal(new[] { "Light0" }, mc.players[0].coins.Select(c => c.name));
+		Assert.Equal(new[] { "Queen", "Light0" }, mc.players[0].coins.Select(c => c.name));
+		Assert.Equal(70, mc.players[0].score);
 		Assert.Equal(new[] { "Dark0" }, mc.players[1].coins.Select(c => c.name));
 		Assert.Contains("Canvas/Mobile/PlayersInfo/2/ScoreBoard/Score: 10", Play.Show());
 
