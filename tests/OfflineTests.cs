@@ -86,7 +86,7 @@ public class OfflineTests
 	}
 
 	[Fact]
-	public void FreestyleQueenWithoutCoverGoesBack()
+	public void FreestyleQueenNeedsACover()
 	{
 		Play.Menu();
 		MatchController mc = Play.Offline(1, 0);
@@ -100,6 +100,14 @@ public class OfflineTests
 		Assert.True(Play.Shows("B's turn has started.", 10));
 		Assert.True(Play.Until(() => !Coin(mc, "Queen").isPocketed, 5));
 		Assert.Equal(0, mc.players[0].score);
+
+		// With one cover left besides the queen, hitting the cover first is a foul.
+		string[] all = Enumerable.Range(0, 9).Select(i => "Dark" + i).Concat(Enumerable.Range(0, 8).Select(i => "Light" + i)).ToArray();
+		Play.Shoot(mc, 0, 3.4f, all.Select(c => "touch Board/Hole0 Board/Coins/" + c).ToArray());
+		Assert.True(Play.Shows("B's turn has started.", 10));
+		Play.Shoot(mc, 0, 3.4f, "hit Striker2 Board/Coins/Light8");
+		Assert.True(Play.Shows("Foul! The last cover was hit first. | A's turn has started.", 10));
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
