@@ -14,7 +14,6 @@ public class HomeScreenController : CanvasController
 	public LoginScreenController loginScreen;
 	public MatchMakingScreenController matchMakingScreen;
 	public ProfileScreenController profileScreen;
-	public ShareAndEarnPopupController shareAndEarnPopup;
 
 	protected override void Start()
 	{
@@ -83,7 +82,9 @@ public class HomeScreenController : CanvasController
 
 	public void ShareAndEarnAction()
 	{
-		ShowPopup(shareAndEarnPopup);
+		ShareAndEarnPopupController popup = Spawn("Prefabs/ShareAndEarnPopup", Vector3.zero, default(Quaternion), "ShareAndEarnPopup").GetComponent<ShareAndEarnPopupController>();
+		popup.transform.SetParent(transform, false);
+		ShowPopup(popup);
 	}
 
 	public void TutorialAction()

@@ -235,7 +235,7 @@ public class MatchScreenController : CanvasController
                 playersInfs.transform.Find("1").Find("GoldCoin").gameObject.SetActive(true);
                 playersInfs.transform.Find("1").Find("Gold").gameObject.SetActive(true);
                 playersInfs.transform.Find("1").Find("Crown").gameObject.SetActive(true);
-                playersInfs.transform.Find("1").Find("Name").GetComponent<Text>().text = (ps[0].user.id == currentUser.id ? "You" : ps[0].user.name) + "\n\n";
+                playersInfs.transform.Find("1").Find("Name").GetComponent<Text>().text = (ps[1].user.id == currentUser.id ? "You" : ps[1].user.name) + "\n\n";
                 playersInfs.transform.Find("1").Find("Gold").GetComponent<Text>().text = gold.ToString();
             } else if (ps[0].user.id == currentUser.id) {
                 currentUserWon = true;

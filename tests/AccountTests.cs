@@ -113,14 +113,16 @@ public class AccountTests
 		Util.SaveCurrentUser(known);
 
 		Play.Do("call Canvas/HomeScreen/ShareAndEarnPopup BackAction");
-		Assert.True(Play.Until(() => !Play.Show().Contains("ShareAndEarnPopup/Title"), 2));
+		Assert.True(Play.Until(() => GameObject.Find("ShareAndEarnPopup") == null, 3));
 
-		Play.Menu(paced: true, data: data);
 		Play.Do("call Canvas/HomeScreen ShareAndEarnAction");
 		Play.Wait(0.5f);
 		Play.Do("call Canvas/HomeScreen/ShareAndEarnPopup FbAction");
 		Assert.True(Play.Shows("Canvas/Popup/PopupBox/Title: Rewarded!"));
 		Assert.Contains("Canvas/HomeScreen/Account/UserGold: 1,100", Play.Show());
 		Assert.Equal(1100, Util.GetCurrentUser().gold);
+		Assert.True(Play.Until(() => GameObject.Find("ShareAndEarnPopup") == null, 3));
+		Play.Do("call Canvas/HomeScreen ShareAndEarnAction");
+		Assert.True(Play.Shows("Canvas/HomeScreen/ShareAndEarnPopup/Title: Share and Earn"));
 	}
 }

@@ -63,6 +63,7 @@ public class MatchEndTests
 		Assert.Equal(160, mc.players[0].score);
 		Assert.Equal(160, mc.players[1].score);
 		Assert.Contains("Canvas/WinScreen/Config/TopShowOff/Draw/Text: Well Played!", Play.Show());
+		Assert.Contains("Canvas/WinScreen/Config/Players/1/Name: B", Play.Show());
 		Assert.Empty(Engine.Errors);
 	}
 }

@@ -23,6 +23,7 @@ public static class Scenes
 		Engine.RegisterPrefab("Prefabs/Scanner", Scanner);
 		Engine.RegisterPrefab("Prefabs/LoadingScreen", () => Popup<LoadingScreenController>("LoadingScreen"));
 		Engine.RegisterPrefab("Prefabs/PopupScreen", () => Popup<PopupController>("PopupScreen"));
+		Engine.RegisterPrefab("Prefabs/ShareAndEarnPopup", ShareAndEarnPopup);
 	}
 
 	static GameObject Obj(string name, Transform parent = null, string tag = "Untagged")
@@ -68,6 +69,16 @@ public static class Scenes
 		return go;
 	}
 
+	static GameObject ShareAndEarnPopup()
+	{
+		GameObject popup = Popup<ShareAndEarnPopupController>("ShareAndEarnPopup");
+		Label(popup.transform, "Title", "Share and Earn");
+		Label(popup.transform, "FbButton/Label", "Share on Facebook");
+		Label(popup.transform, "ShareButton/Label", "Share");
+		popup.GetComponent<ShareAndEarnPopupController>().shareImage = new Texture2D(512, 512);
+		return popup;
+	}
+
 	static void MainCamera()
 	{
 		GameObject cam = Obj("Main Camera", null, "MainCamera");
@@ -90,14 +101,6 @@ public static class Scenes
 		Label(account, "ProfileButton/Label", "Profile");
 		Label(account, "ShareAndEarnButton/Label", "Share and Earn");
 		account.gameObject.SetActive(false);
-
-		GameObject popup = Obj("ShareAndEarnPopup", home.transform);
-		Label(popup.transform, "Title", "Share and Earn");
-		Label(popup.transform, "FbButton/Label", "Share on Facebook");
-		Label(popup.transform, "ShareButton/Label", "Share");
-		Hidden(popup.transform, false);
-		ShareAndEarnPopupController share = popup.AddComponent<ShareAndEarnPopupController>();
-		share.shareImage = new Texture2D(512, 512);
 
 		LoginScreenController login = Screen<LoginScreenController>(canvas, "LoginScreen", "Login");
 		Label(login.transform, "GuestButton/Label", "Play as Guest");
@@ -134,7 +137,6 @@ public static class Scenes
 		homeScreen.offlineScreen = offline;
 		homeScreen.matchMakingScreen = matchMaking;
 		homeScreen.profileScreen = profile;
-		homeScreen.shareAndEarnPopup = share;
 
 		Obj("SmartfoxManager").AddComponent<SmartfoxManager>();
 	}
