@@ -94,8 +94,7 @@ public class AccountTests
 	[Fact]
 	public void ShareAndEarnRewardsGoldUnlessTheApiRefuses()
 	{
-		string data = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
-		Play.Menu(paced: true, data: data);
+		Play.Menu(paced: true);
 		Play.GuestLogin();
 		Play.Do("call Canvas/HomeScreen/Account/ShareAndEarnButton ShareAndEarnAction");
 		Assert.True(Play.Shows("Canvas/HomeScreen/ShareAndEarnPopup/Title: Share and Earn"));
