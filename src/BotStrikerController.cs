@@ -193,8 +193,8 @@ public class BotStrikerController : StrikerController
             for (int i = 0; i < optimalShots.Count; i++)
             {
                 Shott thisShot = optimalShots[i];
-                //Shot with path to coin or hole
-                if (thisShot.pathToCoinClear || thisShot.pathToHoleClear)
+                //Shot with path to coin or hole, unless one with both is chosen
+                if ((thisShot.pathToCoinClear || thisShot.pathToHoleClear) && !(shott.pathToCoinClear && shott.pathToHoleClear))
                 {
                     shott = thisShot;
                 }

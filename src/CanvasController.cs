@@ -93,6 +93,7 @@ public class CanvasController : AGController
     {
         // Only the first popup found is hidden, so closing several alerts takes several calls.
         PopupController pc = (PopupController)FindObjectOfType(typeof(PopupController));
+        if (pc == null) { return; }
         HidePopup(pc);
     }
 

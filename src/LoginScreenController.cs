@@ -40,13 +40,21 @@ public class LoginScreenController : CanvasController {
 
 				ShowLoading (string.Empty);
 				Facebook.Unity.FB.API("me?fields=id,name,email",Facebook.Unity.HttpMethod.GET,delegate(Facebook.Unity.IGraphResult infoResult) {
+					if (!string.IsNullOrEmpty(infoResult.Error)) {
+						HideLoading();
+						ShowAlert ("FB Login Error", infoResult.Error, "OKAY", NeutralPopupAction);
+						return;
+					}
+					// The email is missing when the user declined it or has none.
+					object email;
+					infoResult.ResultDictionary.TryGetValue("email", out email);
 					var auth = new Dictionary<string, string>(){
 						{ "gateway", "facebook" },
 						{ "accessToken", loginResult.AccessToken.TokenString },
 						{ "userId", loginResult.AccessToken.UserId }
 					};
 
-					CreateLoginDoc (auth, infoResult.ResultDictionary["name"].ToString (), infoResult.ResultDictionary["email"].ToString (), delegate(string json) {
+					CreateLoginDoc (auth, infoResult.ResultDictionary["name"].ToString (), email == null ? string.Empty : email.ToString (), delegate(string json) {
 						HideLoading();
 						Login(json);
 					});

@@ -357,7 +357,7 @@ public class MatchController : AGController
             Debug.Log("IsDraw: "+isDraw);
 
             bool reward = false;
-            if (!isDraw && sortedPs[0].user.id == user.id)
+            if (sortedPs[0].user.id == user.id)
             {
                 reward = true;
             }

@@ -222,9 +222,9 @@ public class MatchMakingScreenController : CanvasController {
         betAmount.text      = Util.FormatNumber(bets[currentBet].Bet);
 
         var prizeAmt    = bets[currentBet].Bet * 2;
-        var prizeAmtAnim = this.lastBet;
+        var prizeAmtAnim = this.lastBet * 2;
         var dir         = prizeAmtAnim > prizeAmt ? -1 : 1;
-        var step        = 50 * currentBet * currentBet;
+        var step        = 50 * Mathf.Max(currentBet * currentBet, 1);
 
         while (animated && Mathf.Abs(prizeAmtAnim - prizeAmt) > step) { 
             prizeAmtAnim += step * dir;
@@ -538,7 +538,7 @@ public class MatchMakingScreenController : CanvasController {
             omc = SpawnOMC(mt, winPrize, matchedUsers);
         } else {
             omc.matchType       = mt;
-            omc.matchedUsers    = users;
+            omc.matchedUsers    = matchedUsers;
             omc.matchMode       = MatchController.MatchMode.ONLINE;
             omc.fakeMatchPrize  = winPrize;
         }

@@ -487,6 +487,7 @@ public class MatchScreenController : CanvasController
 		msg += Util.GetConfig().WinScreenShareMessage;
 
 		NatShare.ShareImage(tex, msg, null);
+		Destroy(tex);
 	}
 
 	public void ResetView(Player p) {

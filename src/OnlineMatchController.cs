@@ -91,6 +91,8 @@ public class OnlineMatchController : MatchController
         SmartfoxManager.Instance.UsersDidNotJoin -= UsersDidNotJoin;
         SmartfoxManager.Instance.ObjectMessage -= ObjectMessage;
         SmartfoxManager.Instance.WonUpdate -= WonUpdate;
+        SmartfoxManager.Instance.ConnectionRetrying -= ConnectionRetrying;
+        SmartfoxManager.Instance.ConnectionResumed -= ConnectionResumed;
 
         SmartfoxManager.Instance.Disconnect(SmartfoxManager.SmartfoxManagerReasons.Manual);
     }

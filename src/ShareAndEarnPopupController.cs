@@ -74,6 +74,7 @@ public class ShareAndEarnPopupController : PopupController
             if (!String.IsNullOrEmpty(err))
             {
                 HideLoading();
+                ShowAlert("Couldn't Reward", "Couldn't reward you because of an internal server error - " + err, "Okay", NeutralPopupAction);
             }
             else
             {
@@ -94,8 +95,6 @@ public class ShareAndEarnPopupController : PopupController
     void RewardGold(int amount)
     {
         User user = Util.GetCurrentUser();
-        user.gold += Util.GetConfig().ShareReward;
-        Util.SaveCurrentUser(user);
 
         Dictionary<string, object> dict = new Dictionary<string, object>();
         dict.Add("userId", user.id);
@@ -119,6 +118,8 @@ public class ShareAndEarnPopupController : PopupController
             if (int.Parse(result["status"].ToString()) != 0)
                 {
                     ShowAlert("Rewarded!", "You've been rewarded with " + Util.GetConfig().ShareReward + " Coins.", "Okay", NeutralPopupAction);
+                    user.gold += Util.GetConfig().ShareReward;
+                    Util.SaveCurrentUser(user);
 
                     ((HomeScreenController)transform.parent.GetComponent<HomeScreenController>()).SetUserInfo(user);
                     HidePopup(this);

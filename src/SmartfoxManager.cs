@@ -52,6 +52,7 @@ public class SmartfoxManager : MonoBehaviour {
     private User currentUser;
 
     private Timer pingTimer;
+    private volatile bool pingDue;
     private float timeSpent;
     private float lastPongT;
 
@@ -120,6 +121,7 @@ public class SmartfoxManager : MonoBehaviour {
         timeSpent += Time.deltaTime;
 
         if (smartFox != null) smartFox.ProcessEvents();
+        if (pingDue) { pingDue = false; TimerElapsed(this, EventArgs.Empty); }
     }
 
     private void OnApplicationQuit() {
@@ -156,10 +158,9 @@ public class SmartfoxManager : MonoBehaviour {
             yield return new WaitForSeconds(1);
             connectionRetries--;
             Connect();
-        }
-
-        if (connectionRetries == 0) {
+        } else if (connectionRetries == 0) {
             Debug.Log("SFS2X: SFS2X Connection timeout");
+            connectionRetries = -10;
             ConnectionFailed(SmartfoxManagerReasons.ConnectionTimeout);
         }
     }
@@ -230,11 +231,12 @@ public class SmartfoxManager : MonoBehaviour {
         smartFox.Connect(cfg);
 
         if (pingTimer == null) {
-            pingTimer = new Timer(Util.GetConfig().PingInterval * 1000);
-            pingTimer.Elapsed += TimerElapsed;
+            pingTimer = new Timer(Math.Max(Util.GetConfig().PingInterval, 1) * 1000);
+            // The timer ticks on a worker thread: the ping runs on the game's thread, in Update.
+            pingTimer.Elapsed += (sender, e) => pingDue = true;
         }
 
-        if (!pingTimer.Enabled) pingTimer.Start();
+        StartPinger();
 
         lastPongT = timeSpent;
     }
@@ -340,6 +342,7 @@ public class SmartfoxManager : MonoBehaviour {
     private void OnConnection(BaseEvent evt) {
         if ((bool)evt.Params["success"]) {
             Debug.Log("SFS2X: SFS2X Connection established successfully");
+            connectionRetries = -10;
             Debug.Log("SFS2X: SFS2X API version: " + smartFox.Version);
             Debug.Log("SFS2X: SFS2X Connection mode is: " + smartFox.ConnectionMode);
 
@@ -468,6 +471,7 @@ public class SmartfoxManager : MonoBehaviour {
 
             StopPinger();
             Disconnect(SmartfoxManagerReasons.PingPongTimeout);
+            if (ConnectionLost != null) ConnectionLost(SmartfoxManagerReasons.PingPongTimeout);
             return;
         }
 

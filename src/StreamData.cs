@@ -32,7 +32,7 @@ public class StreamData {
     public StreamData(SFSObject sfsObject) {
         position = Util.StringToVector2(sfsObject.GetUtfString("0"));
         rotation = new Quaternion();
-        rotation.eulerAngles = Util.StringToVector2(sfsObject.GetUtfString("1"));
+        rotation.eulerAngles = Util.StringToVector3(sfsObject.GetUtfString("1"));
         velocity = Util.StringToVector2(sfsObject.GetUtfString("2"));
         transformPosition = Util.StringToVector2(sfsObject.GetUtfString("3"));
         pocketOrder = sfsObject.GetInt("4");
@@ -45,7 +45,7 @@ public class StreamData {
     public string GetCoinString() {
         var stream = string.Empty;
         stream += Util.Vector2ToString(position) + SEP;
-        stream += Util.Vector2ToString(rotation.eulerAngles) + SEP;
+        stream += Util.Vector3ToString(rotation.eulerAngles) + SEP;
         stream += Util.Vector2ToString(velocity) + SEP;
         stream += pocketOrder + SEP;
         stream += collectOrder + SEP;
@@ -60,7 +60,7 @@ public class StreamData {
     public SFSObject GetCoinSFSObject() {
         var obj = new SFSObject();
         obj.PutUtfString("0", Util.Vector2ToString(position));
-        obj.PutUtfString("1", Util.Vector2ToString(rotation.eulerAngles));
+        obj.PutUtfString("1", Util.Vector3ToString(rotation.eulerAngles));
         obj.PutUtfString("2", Util.Vector2ToString(velocity));
         obj.PutUtfString("3", Util.Vector2ToString(transformPosition));
         obj.PutInt("4", pocketOrder);
@@ -75,7 +75,7 @@ public class StreamData {
     public SFSObject GetSFSObject() {
         var obj = new SFSObject();
         obj.PutUtfString("0", Util.Vector2ToString(position));
-        obj.PutUtfString("1", Util.Vector2ToString(rotation.eulerAngles));
+        obj.PutUtfString("1", Util.Vector3ToString(rotation.eulerAngles));
         obj.PutUtfString("2", Util.Vector2ToString(velocity));
         obj.PutUtfString("3", Util.Vector2ToString(transformPosition));
         obj.PutInt("4", pocketOrder);

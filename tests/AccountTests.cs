@@ -53,6 +53,12 @@ public class AccountTests
 		Play.Do("set fb ok", "call Canvas/LoginScreen FBLoginAction");
 		Assert.True(Play.Shows("Canvas/HomeScreen/Account/UserName: Stand-in Facebook User"));
 		Assert.Equal("fb.user@localhost", Util.GetCurrentUser().email);
+
+		// A user who declined the email still signs in.
+		Play.Menu(paced: true);
+		Play.Do("set fb noemail", "call Canvas/LoginScreen FBLoginAction");
+		Assert.True(Play.Shows("Canvas/HomeScreen/Account/UserName: Stand-in Facebook User"));
+		Play.Do("set fb ok");
 	}
 
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 public class MatchEndTests
 {
-	static string[] Touches(string hole, params string[] coins) => coins.Select(c => $"touch {hole} Board/Coins/{c}").ToArray();
+	internal static string[] Touches(string hole, params string[] coins) => coins.Select(c => $"touch {hole} Board/Coins/{c}").ToArray();
 
 	[Fact]
 	public void ProfessionalLastOwnCoinWinsThenShareRematchAndLobby()

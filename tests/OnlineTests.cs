@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
@@ -40,6 +42,10 @@ public class OnlineTests
 		Play.Do("call Canvas/MatchMakingScreen ChangeBet 1");
 		Assert.True(Play.Shows("Canvas/MatchMakingScreen/Config/BetChooser/Prize/WinPrizeAmount: 1,000"));
 		Assert.Contains("Canvas/MatchMakingScreen/Config/BetChooser/BetBg/BetAmount: 500", Play.Show());
+		Play.Do("call Canvas/MatchMakingScreen ChangeBet -1");
+		Assert.True(Play.Shows("Canvas/MatchMakingScreen/Config/BetChooser/Prize/WinPrizeAmount: 200", 2));
+		Play.Do("call Canvas/MatchMakingScreen ChangeBet 1");
+		Assert.True(Play.Shows("Canvas/MatchMakingScreen/Config/BetChooser/Prize/WinPrizeAmount: 1,000", 2));
 
 		Play.Do("call Canvas/MatchMakingScreen SetMatchType 0", "call Canvas/MatchMakingScreen RulesAction");
 		Assert.True(Play.Shows("Canvas/MatchMakingScreen/RulesDialog/Config/Title: FREESTYLE"));
@@ -110,20 +116,27 @@ public class OnlineTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	[Fact]
-	public void NoOpponentGivesABotMatchForThePrizeAndTheApiKeepsTheReward()
+	// Nobody else looks for a match: the server answers MATCH_NOT_FOUND and a bot match for the
+	// first bet's prize starts. The type is the selector's: 0 freestyle, 1 professional.
+	static MatchController BotMatch(int matchType)
 	{
 		Play.Host.Server.MatchWait = 1;
 		try {
 			ToMatchMaking();
-			Play.Do("call Canvas/MatchMakingScreen StartAction");
+			Play.Do("call Canvas/MatchMakingScreen SetMatchType " + matchType, "call Canvas/MatchMakingScreen StartAction");
 			Assert.True(Play.Logged("SFS2X: SFS2X MATCH_NOT_FOUND extension response received", 10));
 		} finally {
 			Play.Host.Server.MatchWait = 10;
 		}
 		Assert.True(Play.Shows("Canvas/MatchMakingScreen/Config/MatchMaker/Status: Matched!", 15));
 		Assert.True(Play.Shows("Canvas/TopBar/Prize/WinPrizeAmount: 200", 15));
-		MatchController mc = Play.Get<MatchController>("MC");
+		return Play.Get<MatchController>("MC");
+	}
+
+	[Fact]
+	public void NoOpponentGivesABotMatchForThePrizeAndTheApiKeepsTheReward()
+	{
+		MatchController mc = BotMatch(1);
 		Assert.True(mc.players[1].isBot);
 		Assert.Equal(Util.GetCurrentUser().id, mc.players[0].user.id);
 
@@ -142,6 +155,21 @@ public class OnlineTests
 		Assert.Contains("Canvas/HomeScreen/Account/UserGold: 1,200", Play.Show());
 		Assert.Equal(180f, Util.GetCurrentUser().xp);
 	}
+
+	[Fact]
+	public void BotMatchDrawSplitsThePrize()
+	{
+		MatchController mc = BotMatch(0);
+		Play.Shoot(mc, 0, -3.4f, MatchEndTests.Touches("Board/Hole3", Enumerable.Range(0, 8).Select(i => "Light" + i).ToArray()));
+		Play.Wait(3);
+		Play.Shoot(mc, 0, -3.4f);
+		Assert.True(Play.Until(() => mc.GetActivePlayer().isBot && mc.shotTaken, 60));
+		Play.Do(MatchEndTests.Touches("Board/Hole0", Enumerable.Range(0, 9).Select(i => "Dark" + i).Append("Light8").Append("Queen").ToArray()));
+
+		Assert.True(Play.Logged("Gold reward = 100", 15));
+		Assert.True(Play.Logged("Other reward = 100", 5));
+		Assert.Equal(1100, Util.GetCurrentUser().gold);
+	}
 }
 
 public class OnlineErrorTests
@@ -151,24 +179,48 @@ public class OnlineErrorTests
 	{
 		Play.Menu(paced: true);
 		Play.GuestLogin();
-		Play.Do("set server off", "call Canvas/HomeScreen PlayOnlineAction");
+		Play.Do("set server off");
+		try {
+			// Each try gets all its retries, then fails once.
+			for (int i = 0; i < 2; i++) {
+				Play.Do("call Canvas/HomeScreen PlayOnlineAction");
+				Play.Wait(1);
+				Play.Do("call Canvas/MatchMakingScreen StartAction");
+				Assert.False(Play.Shows("Connection Failed", 2));
+				Assert.True(Play.Shows("Canvas/Popup/PopupBox/Title: Connection Failed", 10));
+				Play.Wait(2);
+				Assert.Single(Regex.Matches(Play.Show(), "Title: Connection Failed"));
+				Play.Do("tap Canvas/Popup/PopupBox/Buttons/NeutralButton");
+				Assert.True(Play.Until(() => !Host.Resolve("Canvas/MatchMakingScreen").activeSelf, 3));
+			}
+			Assert.True(Play.Logged("SFS2X: SFS2X Connection failed: is the server running at all?"));
+		} finally {
+			Play.Do("set server on");
+		}
+
+		// A ping interval of 0 leaves the pinger off, and the connection goes on.
+		Play.Menu(paced: true);
+		Play.GuestLogin();
+		Config config = Util.GetConfig();
+		config.PingInterval = 0;
+		PlayerPrefs.SetString(Util.CONFIG_KEY, JsonConvert.SerializeObject(config));
+		Play.Do("call Canvas/HomeScreen PlayOnlineAction");
 		Play.Wait(1);
 		Play.Do("call Canvas/MatchMakingScreen StartAction");
-		Assert.True(Play.Shows("Canvas/Popup/PopupBox/Title: Connection Failed", 10));
-		Assert.True(Play.Logged("SFS2X: SFS2X Connection failed: is the server running at all?"));
-		Play.Do("tap Canvas/Popup/PopupBox/Buttons/NeutralButton", "set server on");
+		Assert.True(Play.Logged("SFS2X: SFS2X finding room", 5));
+		Play.Do("call Canvas/MatchMakingScreen CrossAction");
 		Assert.True(Play.Until(() => !Host.Resolve("Canvas/MatchMakingScreen").activeSelf, 3));
 
+		// Without pongs in a match, the pinger disconnects and the match tells the player.
+		SecondUser rival = Started();
 		Play.Do("set pong off");
 		try {
-			Play.Menu(paced: true);
-			Play.GuestLogin();
-			Play.Do("call Canvas/HomeScreen PlayOnlineAction");
-			Play.Wait(1);
-			Play.Do("call Canvas/MatchMakingScreen StartAction");
-			Assert.True(Play.Logged("SFS2X: SFS2X disconnect called = PingPongTimeout", 25));
+			Assert.True(Play.Shows("Canvas/Popup/PopupBox/Title: Disconnected", 25));
+			Assert.Contains("Canvas/Popup/PopupBox/SubTitle: Connection Lost", Play.Show());
+			Assert.True(Play.Logged("SFS2X: SFS2X disconnect called = PingPongTimeout"));
 		} finally {
 			Play.Do("set pong on");
+			rival.Leave();
 		}
 	}
 

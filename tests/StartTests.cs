@@ -24,9 +24,11 @@ public class StartTests
 		MatchController mc = Play.Offline(1, 1);
 		CoinController light = mc.bc.FindCoinByName("Light0"), dark = mc.bc.FindCoinByName("Dark0");
 
+		light.transform.Rotate(new Vector3(0, 0, 30));
 		Play.Do("touch Board/Hole0 Board/Coins/Light0");
 		SFSObject sent = light.GetDataToSend();
 		Assert.True(Vector3.Distance(light.transform.position, new StreamData(sent).position) < 0.001f);
+		Assert.Equal(light.transform.rotation.eulerAngles.z, new StreamData(sent).rotation.eulerAngles.z, 3);
 
 		dark.UseReceivedData(sent);
 		Assert.True(dark.isPocketed);

@@ -2,7 +2,8 @@
  * Stand-in for the Facebook SDK for Unity (a sign-in service, not rebuilt): FB answers at once
  * for one stand-in user. Login gives a new token for that user, API("me...") gives its id, name
  * and email, ShareLink succeeds without a post id, and LogAppEvent logs. The answer of login and
- * share may be set to cancelled or to an error through StandInAnswer.
+ * share may be set to cancelled or to an error through StandInAnswer, and NoEmail signs in a user
+ * who declined the email.
  */
 using System;
 using System.Collections.Generic;
@@ -42,7 +43,7 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		public enum Answer { Ok, Cancelled, Error }
+		public enum Answer { Ok, Cancelled, Error, NoEmail }
 
 		public static Answer StandInAnswer = Answer.Ok;
 
@@ -69,7 +70,7 @@ namespace Facebook.Unity
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			Result result = Answered();
-			if (StandInAnswer == Answer.Ok) {
+			if (StandInAnswer == Answer.Ok || StandInAnswer == Answer.NoEmail) {
 				token = new AccessToken { TokenString = Guid.NewGuid().ToString("N"), UserId = UserId };
 				result.AccessToken = token;
 			}
@@ -82,7 +83,8 @@ namespace Facebook.Unity
 			if (token == null || !query.StartsWith("me")) {
 				result.Error = "Not signed in, or no such path: " + query;
 			} else {
-				result.ResultDictionary = new Dictionary<string, object> { { "id", UserId }, { "name", UserName }, { "email", UserEmail } };
+				result.ResultDictionary = new Dictionary<string, object> { { "id", UserId }, { "name", UserName } };
+				if (StandInAnswer != Answer.NoEmail) result.ResultDictionary["email"] = UserEmail;
 			}
 			callback(result);
 		}

@@ -25,7 +25,7 @@ public sealed class Host
 
 	public const string Usage = "wait S | call PATH METHOD [ARGS] | tap PATH | select PATH | mouse down|move|up X Y | "
 		+ "touch A B | untouch A B | hit A B | pause | resume | show [PATH] | "
-		+ "set network|backend|server|pong on|off | set fb ok|cancelled|error | quit";
+		+ "set network|backend|server|pong on|off | set fb ok|cancelled|error|noemail | quit";
 
 	readonly TextWriter output;
 	readonly Stopwatch clock = Stopwatch.StartNew();
