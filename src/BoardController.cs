@@ -51,19 +51,19 @@ public class BoardController : AGController
 	public Vector3 GetPositionForSide(int side)
 	{
 		Vector3 result = Vector3.zero;
-		if (side == 0)
+		if (side == Player.Side.BOTTOM)
 		{
 			result = Globals.SIDE_DOWN_POS;
 		}
-		else if (side == 1)
+		else if (side == Player.Side.RIGHT)
 		{
 			result = Globals.SIDE_RIGHT_POS;
 		}
-		else if (side == 2)
+		else if (side == Player.Side.TOP)
 		{
 			result = Globals.SIDE_UP_POS;
 		}
-		else if (side == 3)
+		else if (side == Player.Side.LEFT)
 		{
 			result = Globals.SIDE_LEFT_POS;
 		}
@@ -88,19 +88,19 @@ public class BoardController : AGController
 			num2 += num * 0.5f;
 		}
 		Vector3 startCornerForSide = this.GetStartCornerForSide(side);
-		if (side == 0)
+		if (side == Player.Side.BOTTOM)
 		{
 			position.x = startCornerForSide.x + num2;
 		}
-		else if (side == 1)
+		else if (side == Player.Side.RIGHT)
 		{
 			position.y = startCornerForSide.y + num2;
 		}
-		else if (side == 2)
+		else if (side == Player.Side.TOP)
 		{
 			position.x = startCornerForSide.x + num2;
 		}
-		else if (side == 3)
+		else if (side == Player.Side.LEFT)
 		{
 			position.y = startCornerForSide.y + num2;
 		}
@@ -110,19 +110,19 @@ public class BoardController : AGController
 	public Vector3 GetStartCornerForSide(int side)
 	{
 		Vector3 result = Vector3.zero;
-		if (side == 0)
+		if (side == Player.Side.BOTTOM)
 		{
 			result = new Vector3(-2.9f, -3.4f, 0f);
 		}
-		else if (side == 1)
+		else if (side == Player.Side.RIGHT)
 		{
 			result = new Vector3(3.4f, -2.9f, 0f);
 		}
-		else if (side == 2)
+		else if (side == Player.Side.TOP)
 		{
 			result = new Vector3(-2.9f, 3.4f, 0f);
 		}
-		else if (side == 3)
+		else if (side == Player.Side.LEFT)
 		{
 			result = new Vector3(-3.4f, -2.9f, 0f);
 		}
@@ -132,19 +132,19 @@ public class BoardController : AGController
 	public Vector3 GetEndCornerForSide(int side)
 	{
 		Vector3 result = Vector3.zero;
-		if (side == 0)
+		if (side == Player.Side.BOTTOM)
 		{
 			result = new Vector3(2.9f, -3.4f, 0f);
 		}
-		else if (side == 1)
+		else if (side == Player.Side.RIGHT)
 		{
 			result = new Vector3(3.4f, 2.9f, 0f);
 		}
-		else if (side == 2)
+		else if (side == Player.Side.TOP)
 		{
 			result = new Vector3(2.9f, 3.4f, 0f);
 		}
-		else if (side == 3)
+		else if (side == Player.Side.LEFT)
 		{
 			result = new Vector3(-3.4f, 2.9f, 0f);
 		}
@@ -154,19 +154,19 @@ public class BoardController : AGController
 	public Quaternion GetCameraRotationForSide(int side)
 	{
 		Quaternion result = default(Quaternion);
-		if (side == 0)
+		if (side == Player.Side.BOTTOM)
 		{
 			result.eulerAngles = new Vector3(0f, 0f, Globals.SIDE_DOWN_ROT_Z);
 		}
-		else if (side == 1)
+		else if (side == Player.Side.RIGHT)
 		{
 			result.eulerAngles = new Vector3(0f, 0f, Globals.SIDE_RIGHT_ROT_Z);
 		}
-		else if (side == 2)
+		else if (side == Player.Side.TOP)
 		{
 			result.eulerAngles = new Vector3(0f, 0f, Globals.SIDE_UP_ROT_Z);
 		}
-		else if (side == 3)
+		else if (side == Player.Side.LEFT)
 		{
 			result.eulerAngles = new Vector3(0f, 0f, Globals.SIDE_LEFT_ROT_Z);
 		}
@@ -179,19 +179,19 @@ public class BoardController : AGController
 		// Both branches give 1, so the camera is offset one unit from the centre on every
 		// platform.
 		float num = Util.isMobile() ? 1f : 1f;
-		if (side == 0)
+		if (side == Player.Side.BOTTOM)
 		{
 			result = new Vector3(0f, num, 0f);
 		}
-		else if (side == 1)
+		else if (side == Player.Side.RIGHT)
 		{
 			result = new Vector3(-num, 0f, 0f);
 		}
-		else if (side == 2)
+		else if (side == Player.Side.TOP)
 		{
 			result = new Vector3(0f, -num, 0f);
 		}
-		else if (side == 3)
+		else if (side == Player.Side.LEFT)
 		{
 			result = new Vector3(num, 0f, 0f);
 		}

@@ -568,8 +568,8 @@ public class MatchMakingScreenController : CanvasController {
                 pOpp.user.name      = "Bot" + UnityEngine.Random.Range(1000, 10000);
                 pOpp.user.level     = UnityEngine.Random.Range(0, p.user.level + 10);
 
-                p.side              = 0;
-                pOpp.side           = 2;
+                p.side              = Player.Side.BOTTOM;
+                pOpp.side           = Player.Side.TOP;
 
                 if (mt == MatchController.MatchType.PROFESSIONAL) {
                     p.coinType      = CoinController.CoinType.LIGHT;

@@ -160,9 +160,9 @@ public class OfflineScreenController : CanvasController
         {
             //2P mode
             Player p1 = new Player(false);
-            p1.side = 0;
+            p1.side = Player.Side.BOTTOM;
             Player p2 = new Player(false);
-            p2.side = 2;
+            p2.side = Player.Side.TOP;
 
             if (!local) p2.isBot = true;
             

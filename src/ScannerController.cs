@@ -121,7 +121,7 @@ public class ScannerController : MonoBehaviour
         for (int j = 0; j < freePositions.Count; j++)
         {
             float f = freePositions[j].x;
-            if (side == 1 || side == 3)
+            if (side == Player.Side.RIGHT || side == Player.Side.LEFT)
             {
                 f = freePositions[j].y;
             }

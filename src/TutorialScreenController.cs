@@ -59,7 +59,7 @@ public class TutorialScreenController : CanvasController
     {
         Player p = new Player(false);
         p.color = Globals.TEAM_COLORS[3];
-        p.side = 0;
+        p.side = Player.Side.BOTTOM;
         p.coinType = CoinController.CoinType.NULL;
         p.isTutorial = true;        
 
