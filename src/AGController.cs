@@ -99,9 +99,9 @@ public class AGController : MonoBehaviour
 	public GameObject Spawn(string prefabName, Vector3 pos, Quaternion rot, string name)
 	{
 		// The path is resolved under a Resources folder and must name a GameObject prefab.
-		UnityEngine.Object original = Resources.Load(prefabName, typeof(GameObject));
-		GameObject gameObject = UnityEngine.Object.Instantiate(original, pos, rot) as GameObject;
-		gameObject.name = name;
-		return gameObject;
+		UnityEngine.Object prefab = Resources.Load(prefabName, typeof(GameObject));
+		GameObject instance = UnityEngine.Object.Instantiate(prefab, pos, rot) as GameObject;
+		instance.name = name;
+		return instance;
 	}
 }

@@ -18,10 +18,10 @@ public class BoardController : AGController
 		this.mc = (UnityEngine.Object.FindObjectOfType(typeof(MatchController)) as MatchController);
 		this.holes = new List<HoleController>();
 		this.coins = new List<CoinController>();
-		GameObject[] array = GameObject.FindGameObjectsWithTag("Coin");
-		for (int i = 0; i < array.Length; i++)
+		GameObject[] coinObjects = GameObject.FindGameObjectsWithTag("Coin");
+		for (int i = 0; i < coinObjects.Length; i++)
 		{
-			this.coins.Add(array[i].GetComponent<CoinController>());
+			this.coins.Add(coinObjects[i].GetComponent<CoinController>());
 			// Index i matches between the array and the list because one coin is added per array
 			// entry; if several coins are queens, the last one found wins.
 			if (this.coins[i].coinType == CoinController.CoinType.QUEEN)
@@ -43,9 +43,9 @@ public class BoardController : AGController
 
 	private void RandomRotateCoins()
 	{
-		Transform transform = base.transform.Find("Coins");
+		Transform coinsParent = base.transform.Find("Coins");
 		// Turns the Coins parent by a tiny random angle of 0.01 to 0.1 degrees about z.
-		transform.Rotate(new Vector3(0f, 0f, UnityEngine.Random.Range(0.01f, 0.1f)));
+		coinsParent.Rotate(new Vector3(0f, 0f, UnityEngine.Random.Range(0.01f, 0.1f)));
 	}
 
 	public Vector3 GetPositionForSide(int side)
@@ -75,8 +75,8 @@ public class BoardController : AGController
 		// Reads y for sides 0 and 2, and x for sides 1 and 3, from the marker child named after
 		// the side; Find returns null for an unknown name, so an index outside 0 to 3 throws here.
 		Vector3 position = this.boardSides.transform.Find(side.ToString()).position;
-		float num = 0.65f;
-		float num2 = (float)currCoins * num;
+		float slotSpacing = 0.65f;
+		float offset = currCoins * slotSpacing;
 		// Slots are spaced 0.65 apart from the start corner. Counts of 10 and above restart from
 		// zero with a half-step offset, landing between the earlier slots. For example, on side 0
 		// a count of 3 gives x = -2.9 + 1.95 = -0.95, and a count of 12 gives 2 * 0.65 + 0.325 =
@@ -84,25 +84,25 @@ public class BoardController : AGController
 		if (currCoins > 9)
 		{
 			currCoins -= 10;
-			num2 = (float)currCoins * num;
-			num2 += num * 0.5f;
+			offset = currCoins * slotSpacing;
+			offset += slotSpacing * 0.5f;
 		}
 		Vector3 startCornerForSide = this.GetStartCornerForSide(side);
 		if (side == Player.Side.BOTTOM)
 		{
-			position.x = startCornerForSide.x + num2;
+			position.x = startCornerForSide.x + offset;
 		}
 		else if (side == Player.Side.RIGHT)
 		{
-			position.y = startCornerForSide.y + num2;
+			position.y = startCornerForSide.y + offset;
 		}
 		else if (side == Player.Side.TOP)
 		{
-			position.x = startCornerForSide.x + num2;
+			position.x = startCornerForSide.x + offset;
 		}
 		else if (side == Player.Side.LEFT)
 		{
-			position.y = startCornerForSide.y + num2;
+			position.y = startCornerForSide.y + offset;
 		}
 		return position;
 	}
@@ -178,22 +178,22 @@ public class BoardController : AGController
 		Vector3 result = default(Vector3);
 		// Both branches give 1, so the camera is offset one unit from the centre on every
 		// platform.
-		float num = Util.isMobile() ? 1f : 1f;
+		float offset = Util.isMobile() ? 1f : 1f;
 		if (side == Player.Side.BOTTOM)
 		{
-			result = new Vector3(0f, num, 0f);
+			result = new Vector3(0f, offset, 0f);
 		}
 		else if (side == Player.Side.RIGHT)
 		{
-			result = new Vector3(-num, 0f, 0f);
+			result = new Vector3(-offset, 0f, 0f);
 		}
 		else if (side == Player.Side.TOP)
 		{
-			result = new Vector3(0f, -num, 0f);
+			result = new Vector3(0f, -offset, 0f);
 		}
 		else if (side == Player.Side.LEFT)
 		{
-			result = new Vector3(num, 0f, 0f);
+			result = new Vector3(offset, 0f, 0f);
 		}
 		// A z of -10 keeps the camera in front of the board, which lies on the z = 0 plane.
 		result.z = -10f;
@@ -204,9 +204,9 @@ public class BoardController : AGController
 	{
 		// Every call spawns a fresh Scanner instance, and the position reaches the callback
 		// whenever that scanner reports it.
-		ScannerController component = this.Spawn("Prefabs/Scanner", Vector3.zero, default(Quaternion), "Scanner").GetComponent<ScannerController>();
-		component.mc = this.mc;
-		component.GetFreePositionInCenter(delegate(Vector3 pos)
+		ScannerController scanner = this.Spawn("Prefabs/Scanner", Vector3.zero, default(Quaternion), "Scanner").GetComponent<ScannerController>();
+		scanner.mc = this.mc;
+		scanner.GetFreePositionInCenter(delegate(Vector3 pos)
 		{
 			callback(pos);
 		});
@@ -214,9 +214,9 @@ public class BoardController : AGController
 
 	public void FindFreePositionOnSide(int side, Action<Vector3> callback)
 	{
-		ScannerController component = this.Spawn("Prefabs/Scanner", Vector3.zero, default(Quaternion), "Scanner").GetComponent<ScannerController>();
-		component.mc = this.mc;
-		component.GetFreePositionOnSide(side, delegate(Vector3 pos)
+		ScannerController scanner = this.Spawn("Prefabs/Scanner", Vector3.zero, default(Quaternion), "Scanner").GetComponent<ScannerController>();
+		scanner.mc = this.mc;
+		scanner.GetFreePositionOnSide(side, delegate(Vector3 pos)
 		{
 			callback(pos);
 		});
@@ -306,30 +306,30 @@ public class BoardController : AGController
 		// Child i of the side markers is renamed (i + side) mod 4. For side 1 the children become
 		// 1, 2, 3, 0, so the marker that GetBoardPositionForCoin finds by name follows the rotated
 		// view. This must run before any coin slots are requested for the new view.
-		int num = 4;
-		int num2 = 0;
-		while (num2 < num)
+		int sideCount = 4;
+		int childIndex = 0;
+		while (childIndex < sideCount)
 		{
-			Transform child = this.boardSides.transform.GetChild(num2);
-			int num3 = num2 + p.side;
-			if (num3 >= num)
+			Transform child = this.boardSides.transform.GetChild(childIndex);
+			int markerSide = childIndex + p.side;
+			if (markerSide >= sideCount)
 			{
-				num3 -= num;
+				markerSide -= sideCount;
 			}
-			child.name = num3.ToString();
-			num2++;
+			child.name = markerSide.ToString();
+			childIndex++;
 		}
-		Transform transform = base.transform.Find("Base").Find("BoardBaseDepth");
-		transform.rotation = cameraRotationForSide;
+		Transform boardBaseDepth = base.transform.Find("Base").Find("BoardBaseDepth");
+		boardBaseDepth.rotation = cameraRotationForSide;
 		this.shadow.UpdateShadow();
 		for (int i = 0; i < this.coins.Count; i++)
 		{
 			// Only coins whose shadow is marked static are refreshed; a Coins child without a
 			// Shadow child would throw here.
-			ShadowController component = this.coins[i].transform.Find("Shadow").GetComponent<ShadowController>();
-			if (component.isStatic)
+			ShadowController coinShadow = this.coins[i].transform.Find("Shadow").GetComponent<ShadowController>();
+			if (coinShadow.isStatic)
 			{
-				component.UpdateShadow();
+				coinShadow.UpdateShadow();
 			}
 		}
 		this.mc.msc.ResetView(p);
