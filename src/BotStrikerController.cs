@@ -252,7 +252,7 @@ public class BotStrikerController : StrikerController
         {
 
             Vector3 shotVec = shot.dir.normalized * power;
-            rb.AddForce((Vector2)shotVec);
+            rb.AddForce(shotVec);
 
             botShot = true;
             Shot(transform.position, shotVec);

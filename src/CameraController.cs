@@ -19,7 +19,7 @@ public class CameraController : MonoBehaviour
     private void Fit()
     {
         float unitsPerPixel = 320;
-        float currentRatio = (float)Screen.width / (float)Screen.height;
+        float currentRatio = (float)Screen.width / Screen.height;
         Camera.main.orthographicSize = resolutionX / currentRatio / unitsPerPixel;
     }
 }

@@ -138,8 +138,7 @@ public class SmartfoxManager : MonoBehaviour {
             return null;
         }
 
-        var room = smartFox.LastJoinedRoom;
-        return room;
+        return smartFox.LastJoinedRoom;
     }
 
     private void CleanUp() {

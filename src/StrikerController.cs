@@ -205,11 +205,11 @@ public class StrikerController : CoinController {
 
 	protected void ShowHit (float dragDist) {
 		float arrowSmooth = 10f;
-		RaycastHit2D hit = Physics2D.CircleCast ( (Vector2)transform.position, circleRadius, guideArrowSr.transform.up);
+		RaycastHit2D hit = Physics2D.CircleCast (transform.position, circleRadius, guideArrowSr.transform.up);
 
 		hitPos = new Vector3 (hit.point.x, hit.point.y, 0f);
 
-		Vector3 reflect = (Vector3)hit.normal * -1f;
+		Vector3 reflect = hit.normal * -1f;
 		Vector3 reflectHit = hitPos + (reflect * dragDist * 2f);
 
         if (hit.collider.tag == "Coin") {
@@ -278,7 +278,7 @@ public class StrikerController : CoinController {
 		float max = (scl < .85f) ? (MIN_SHOT_POWER) : 100f;
 		float power = max * scl;
 
-        Vector2 force = (Vector2)(direction * power);
+        Vector2 force = direction * power;
 
         int truncDigits = 2;
         Vector3 truncatedPos = new Vector3(Util.Truncate(transform.position.x, truncDigits), Util.Truncate(transform.position.y, truncDigits), Util.Truncate(transform.position.z, truncDigits));

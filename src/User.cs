@@ -101,8 +101,7 @@ public class User
 
     public Sprite GetDp()
     {
-        var sprite = Util.LoadImage(localDpUrl);
-        return sprite;
+        return Util.LoadImage(localDpUrl);
     }
 
     public void SetLocalDpUrl()
